@@ -1,0 +1,9 @@
+namespace GALREVAN.Framework.Services.Cache.Configs
+{
+    public class CacheSettings
+    {
+        public int CacheSlidingExpiration { get; set; }
+    
+        public int CacheAbsoluteExpiration { get; set; }
+    }
+}
