@@ -38,7 +38,7 @@ namespace GALREVAN.Framework.Services.Cache
                     {
                         cacheEntry = await createEntry();
                         if(cacheEntry is null) return default;
-                        Set(key, cacheEntry, cacheSlidingExpiration, cacheAbsoluteExpiration);
+                        await Set(key, cacheEntry, cacheSlidingExpiration, cacheAbsoluteExpiration);
                     }
                 }
                 finally
