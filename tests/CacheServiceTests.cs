@@ -44,12 +44,12 @@ namespace GALREVAN.Framework.Services.Tests
         }
 
         [Fact]
-        public void ConfigurationRegistration_WithoutSection_FallsBackToSliding5Absolute1()
+        public void ConfigurationRegistration_WithoutSection_FallsBackToSliding1Absolute5()
         {
             var settings = Build(new Dictionary<string, string>()).GetRequiredService<CacheSettings>();
 
-            Assert.Equal(5, settings.CacheSlidingExpiration);
-            Assert.Equal(1, settings.CacheAbsoluteExpiration);
+            Assert.Equal(1, settings.CacheSlidingExpiration);
+            Assert.Equal(5, settings.CacheAbsoluteExpiration);
         }
 
         [Fact]

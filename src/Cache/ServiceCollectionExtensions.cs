@@ -11,8 +11,8 @@ namespace GALREVAN.Framework.Services.Cache
             var cacheSettings = configuration.GetSection("CacheSettings").Get<CacheSettings>();
             if (cacheSettings is null) cacheSettings = new CacheSettings
                 {
-                    CacheAbsoluteExpiration = 1,
-                    CacheSlidingExpiration = 5
+                    CacheAbsoluteExpiration = 5,
+                    CacheSlidingExpiration = 1
                 };
             
             services.AddSingleton(typeof(CacheSettings), cacheSettings);
