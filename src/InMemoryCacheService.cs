@@ -21,7 +21,7 @@ namespace GALREVAN.Framework.Services
         private readonly MemoryCache _cache;
         private readonly CacheSettings _cacheSettings;
         /// <summary>
-        /// Holds one single-slot semaphore per key that has missed the cache; GetOrAdd makes
+        /// Holds one single-slot semaphore per key whose miss is being filled; GetOrAdd makes
         /// concurrent callers of the same key share one semaphore.
         /// </summary>
         private ConcurrentDictionary<object, SemaphoreSlim> _locks = new ConcurrentDictionary<object,SemaphoreSlim>();
@@ -67,6 +67,7 @@ namespace GALREVAN.Framework.Services
                     // Released in finally so that a throwing createEntry does not leave the key
                     // locked for later callers.
                     mylock.Release();
+                    _locks.TryRemove(new KeyValuePair<object, SemaphoreSlim>(key, mylock));
                 }
             }            
             return cacheEntry;

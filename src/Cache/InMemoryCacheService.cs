@@ -3,6 +3,7 @@ using Microsoft.Extensions.Options;
 using GALREVAN.Framework.Services.Cache.Configs;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -44,6 +45,7 @@ namespace GALREVAN.Framework.Services.Cache
                 finally
                 {
                     mylock.Release();
+                    _locks.TryRemove(new KeyValuePair<object, SemaphoreSlim>(key, mylock));
                 }
             }
             return cacheEntry;
