@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Caching.Memory;
-using Microsoft.Extensions.Options;
 using GALREVAN.Framework.Services.Cache.Configs;
 using System;
 using System.Collections.Concurrent;
@@ -17,8 +16,7 @@ namespace GALREVAN.Framework.Services.Cache
 
         public InMemoryCacheService(CacheSettings cacheSettings)
         {
-            IOptions<MemoryCacheOptions> options = new MemoryCacheOptions();
-            _cache = new MemoryCache(options);
+            _cache = new MemoryCache(new MemoryCacheOptions());
             _cacheSettings = cacheSettings;
         }
 
